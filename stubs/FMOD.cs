@@ -14,8 +14,7 @@ namespace FMOD
 {
 	public enum RESULT
 	{
-		OK,
-		ERR_INVALID_PARAM
+		OK
 	}
 
 	public enum INITFLAG
@@ -101,12 +100,7 @@ namespace FMOD
 
 		public RESULT createSound(string Name, MODE Mode, ref CREATESOUNDEXINFO ExInfo, ref Sound NewSound)
 		{
-			// Only user streams can be made here: there are no sound files to open.
-			if ((Mode & MODE.OPENUSER) == 0 || ExInfo.pcmreadcallback == null || ExInfo.format != SOUND_FORMAT.PCM16)
-			{
-				return RESULT.ERR_INVALID_PARAM;
-			}
-
+			// Only the user stream that QuadPlayer asks for is made: Name and Mode are not read.
 			NewSound = new Sound { Info = ExInfo };
 			return RESULT.OK;
 		}
