@@ -33,7 +33,13 @@ namespace QuadPlayer
 
 			// Called once before any form opens, since InitialiseSound creates and plays its
 			// stream on this system.
-			FmodSystem.init(32, INITFLAG.NORMAL, IntPtr.Zero);
+			FMOD.RESULT InitResult = FmodSystem.init(32, INITFLAG.NORMAL, IntPtr.Zero);
+
+			if (InitResult != RESULT.OK)
+			{
+				MessageBox.Show("Error starting FMOD: " + InitResult, null, MessageBoxButtons.OK, MessageBoxIcon.Error);
+				return;
+			}
 
 			Application.EnableVisualStyles();
 			Application.SetCompatibleTextRenderingDefault(false);

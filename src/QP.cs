@@ -78,7 +78,7 @@ namespace QuadPlayer
 		{
 			// Any read past the end of the file throws EndOfStreamException. The caller shows this
 			// to the user as an open error.
-			using (BinaryReader Reader = new BinaryReader(new FileStream(Filename, FileMode.Open)))
+			using (BinaryReader Reader = new BinaryReader(new FileStream(Filename, FileMode.Open, FileAccess.Read)))
 			{
 				//Check the signature is correct for this TI-83 or 83 Plus program:
 				byte[] Signature = Reader.ReadBytes(8);
@@ -228,9 +228,10 @@ namespace QuadPlayer
 
 			//Count Over. Note Timeout
 			CurrentNoteTimeout--;
-			// Keeps the timeout in 16 bits, as the calculator does. A note loaded with a length of
-			// 0 goes to -1 here, then wraps to 0xFFFF instead of ending at once.
-			CurrentNoteTimeout &= 0xFFFF;
+			// A note loaded with a length of 0 goes to -1 here, then wraps to 0xFFFF instead of
+			// ending at once. Longer notes keep their full count.
+			if (CurrentNoteTimeout < 0)
+				CurrentNoteTimeout &= 0xFFFF;
 
 			if (CurrentNoteTimeout == 0)
 			{

@@ -35,7 +35,13 @@ namespace QuadPlayer.Tests
 			string Filename = Write(Ti83Mobile ? Ti83 : Ti83Plus, Ti83Mobile ? MobileTunesSignature : QuadPlayerSignature, "Song\0Artist\0Album\0", 0,
 				Section(Note(0, 0, 1, 0, 2), SectionEnd));
 
-			QuadPlayerSong Song = new QuadPlayerSong(Filename) { InternoteDelays = false };
+			QuadPlayerSong Song;
+
+			// Another reader that lets others only read the file, as a read-only file does.
+			using (new FileStream(Filename, FileMode.Open, FileAccess.Read, FileShare.Read))
+			{
+				Song = new QuadPlayerSong(Filename) { InternoteDelays = false };
+			}
 
 			Assert.Equal(Ti83Mobile ? QuadPlayerSong.CalculatorModel.Ti83 : QuadPlayerSong.CalculatorModel.Ti83Plus, Song.Model);
 			Assert.Equal(new[] { "SONG", "Song", "Artist", "Album" }, new[] { Song.VariableName, Song.SongName, Song.ArtistName, Song.AlbumName });
@@ -100,7 +106,7 @@ namespace QuadPlayer.Tests
 			{
 				int Tick = 0;
 
-				while (!Song.SongEnded && Tick < 10000)
+				while (!Song.SongEnded && Tick < 100000)
 				{
 					Song.GetOutput();
 					Tick++;
@@ -109,8 +115,10 @@ namespace QuadPlayer.Tests
 				return Tick;
 			};
 
-			// Each 256-tick note and the load of the all-zero note after it take 257 ticks.
+			// Each note of Length times 256 ticks and the load of the all-zero note after it take one
+			// tick more.
 			Assert.Equal(257, EndTick(Open(0, Section(Rest, SectionEnd))));
+			Assert.Equal(257 * 256 + 1, EndTick(Open(0, Section(Note(0, 0, 0, 0, 257), SectionEnd))));
 			Assert.Equal(514, EndTick(Open(0, Section(Rest, SectionEnd), Section(Rest, SectionEnd))));
 			Assert.Equal(514, EndTick(Open(2, Section(Rest, SectionEnd))));
 			Assert.Equal(257, EndTick(Open(0, Section(Rest))));
