@@ -141,12 +141,12 @@ namespace QuadPlayer
 				IsMobileTunes = false;
 
 				//Check for the QuadPlayer Signature:
-				byte[] Check = Reader.ReadBytes(6);
+				byte[] Check = Reader.ReadBytes(QuaSig.Length);
 
 				if (!CompareArray(Check, QuaSig))
 				{
 					//Check for the MobileTunes signature.
-					Reader.BaseStream.Seek(-6, SeekOrigin.Current);
+					Reader.BaseStream.Seek(-QuaSig.Length, SeekOrigin.Current);
 					byte[] Check2 = Reader.ReadBytes(MobSig.Length);
 
 					IsMobileTunes = CompareArray(Check2, MobSig);
